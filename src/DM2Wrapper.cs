@@ -2,27 +2,13 @@ using System;
 using System.Collections;
 using System.Text;
 using System.Threading.Tasks;
-using DM2CCIStructures;
 using DM2ContentIndexingDataContract;
 using DM2WebLib;
-using DM2WebLib.ContentIndexing;
-using DM2WebLib.ContentIndexing.Extensions;
-using DM2WebLib.CSUtils;
-using DM2WebLib.DB.Helpers;
-using DM2WebLib.DB.Wrapper;
-using DM2WebLib.FQL;
-using DM2WebLib.Utils;
-using SDGTags = DM2ContentIndexingDataContract.SearchDataGridTags;
 using System.Xml.Serialization;
-using WSIO = com.pelvevel.websvc.io;
 using System.Collections.Generic;
 using DM2WebLib.Users;
-using SrcFS = DM2ContentIndexingDataContract.SourceFileMetadata;
 using System.Diagnostics;
 using pelvevel.utils;
-using DM2WebLib.DB.SrcFSIndex;
-using com.pelvevel.externalconnector;
-using DM2WebLib.DSearch.Common;
 
 namespace SysaVan
 {
@@ -116,13 +102,15 @@ namespace SysaVan
         CVSearchAndDBParams m_Params;
 
         /// <summary>
-        /// Creates the results manager at once; unlike the web API, this class never calls
-        /// CreateSearchObject itself.
+        /// Hands the DB settings on and creates the results manager with its search object at
+        /// once, as the web API does.
         /// </summary>
         public CVSearch(CVSearchAndDBParams p_params)
         {
             m_Params = p_params;
+            dmConf.SetDBInfo(m_Params.CSConnectionString, m_Params.DM2ConnectionString, m_Params.DM2StagingPath, m_Params.DM2WebClientHostName, m_Params.Focus);
             m_searchMgr = new SearchResultsManager(m_Params);
+            m_searchMgr.CreateSearchObject();
         }
         
         bool validateForSearch()
@@ -706,7 +694,7 @@ namespace SysaVan
                 else
                 {
                     m_failed = false;
-                    return false;
+                    return true;
                 }
             }
             return true;
@@ -761,9 +749,8 @@ namespace SysaVan
                     return false;
                 }
             }
-            // Any non-empty connector string turns on ERM. A null value throws here instead of
-            // being treated as empty.
-            if (m_Params.ERMConnectorInformation.Length > 0)
+            // Any non-empty connector string turns on ERM; null counts as empty.
+            if (!string.IsNullOrEmpty(m_Params.ERMConnectorInformation))
             {
                 Logger.instance().DebugLvl(methodName, 1, (ulong)m_Params.JobID, "ERM option has been selected for this job");
                 isERMSelected = true;

@@ -49,6 +49,7 @@ namespace SysaVan
             string methodName = MethodTrace.GetFullyQualifiedMethodName();
 
             m_Params = p_Params;
+            dmConf.SetDBInfo(m_Params.CSConnectionString, m_Params.DM2ConnectionString, m_Params.DM2StagingPath, m_Params.DM2WebClientHostName, m_Params.Focus);
             logonUserGUID = m_Params.UserGUID;
             restorePath = m_Params.RestoreFolder;
             // A fresh time-stamped subfolder is made per manager, so separate runs do not restore

@@ -13,7 +13,7 @@ namespace SysaVan
     /// Reads every *.xml file in the result folder as one result page and publishes each page to
     /// the registered listeners. The last page is marked by its position in the file count.
     /// </summary>
-    class ResultsReader
+    public class ResultsReader
     {
         private CVSearchAndDBParams m_Params;
         private Utils.ResultPageFetchNotification ResPageNotfnPublisher;

@@ -268,6 +268,19 @@ namespace SysaVan
                 {
                     searchCriteria.AddQueryStructure(basicSearchCriteria.commonFieldAdminComp);
                 }
+                // Without an XML request the prepared keywords (the raw FQL in that mode) are sent.
+                if (string.IsNullOrEmpty(m_searchRequestStr))
+                {
+                    SearchRequest searchReq = new SearchRequest();
+                    searchReq.searchReq90 = new CVSearchReq();
+                    searchReq.searchReq90.advSearchGrp = new AdvSearchGrp();
+                    searchReq.searchReq90.advSearchGrp.cvSearchKeyword = new CVSearchKeyword();
+                    searchReq.searchReq90.advSearchGrp.cvSearchKeyword.keyword = basicSearchCriteria.KeyWords;
+                    searchReq.searchReq90.searchProcessingInfo = new SearchProcessingInfo();
+                    searchReq.searchReq90.searchProcessingInfo.resultOffset = 0;
+                    searchReq.searchReq90.searchProcessingInfo.pageSize = (uint)pageSize;
+                    m_searchRequestStr = XmlManagedMsg.XMLEncoder.encode(searchReq);
+                }
                 searchCriteriaPopulated = true;
             }
             return searchCriteriaPopulated;
@@ -372,8 +385,9 @@ namespace SysaVan
                 Logger.instance().DebugLvl(functionName, 3, (ulong)m_Params.JobID, errorMessage.ToString());
                 errorMessage = null;
 
-                // Copy the XML file contents into the search string
+                // Copy the XML file contents into the search string and the request to send
                 m_Params.XMLString = xmlBuff;
+                m_searchRequestStr = xmlBuff;
                 // Once the XMLString has been Populated we can call Prepare Search from XML string
                 isXMLFilePassed = prepareSearchFromXMLQuery();
             }
@@ -428,8 +442,8 @@ namespace SysaVan
                 //    Form a generic holder
                 GenericReq genericReqObject = new GenericReq();
                 SearchRequest searchReq = new SearchRequest();
-                // The request that is sent comes from m_searchRequestStr, the XML string taken at
-                // construction. The preparation step only decides whether to go ahead.
+                // The request that is sent comes from m_searchRequestStr: the XML string, the input
+                // file's XML, or the request that the preparation built from the keywords.
                 if (XmlManagedMsg.XMLDecoder.ReadXml(m_searchRequestStr, searchReq) == null)
                 {
                     Logger.instance().DebugLvl(functionName, 1, "Failed to unserizlize the search request [{0}]", m_searchRequestStr);
@@ -485,6 +499,7 @@ namespace SysaVan
                         else
                         {
                             resultCount = (int)searchResponse.proccessingInfo.totalHits;
+                            piNode.TotalHits = (ulong)searchResponse.proccessingInfo.totalHits;
                         }
                         searchPerformed = true;
                         searchStatus = true;
@@ -494,11 +509,10 @@ namespace SysaVan
                         tResultsMsg = null;
                         // We know that our page size is at least set to 1000
                         int TotalPages = 0;
-                        // The page count comes from piNode.TotalHits, not from the totalHits in
-                        // the response that set resultCount above. piNode is only ever created
-                        // empty in CreateSearchObject, so the paging depends on whatever that
-                        // object holds. Worked example: 2500 hits with a page size of 1000 give 2
-                        // whole pages and a remainder of 500, so the count is rounded up to 3.
+                        // The page count comes from piNode.TotalHits, set from the response's
+                        // totalHits with resultCount above. Worked example: 2500 hits with a page
+                        // size of 1000 give 2 whole pages and a remainder of 500, so the count is
+                        // rounded up to 3.
                         ulong myhits = ( piNode.TotalHits % (ulong)pageSize);
                         ulong byhits = (piNode.TotalHits / (ulong)pageSize);
 
@@ -541,10 +555,11 @@ namespace SysaVan
             searchStatus = false; // make sure the previous view is not used.
             
             //create search request object 
-            CVSearchReq serReq = new CVSearchReq();
+            SearchRequest searchReq = new SearchRequest();
 
             //parse the requested query string in order to populate the searchReq
-            XmlManagedMsg.XMLDecoder.ReadXml(m_searchRequestStr, serReq);
+            XmlManagedMsg.XMLDecoder.ReadXml(m_searchRequestStr, searchReq);
+            CVSearchReq serReq = searchReq.searchReq90;
 
             //replace the requested query string result offset with the latest one
             serReq.searchProcessingInfo.resultOffset = (long)offset;

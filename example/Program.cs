@@ -1,0 +1,23 @@
+// A caller's typical use of SysaVan: search the content index and print the hit count.
+using System;
+using SysaVan;
+
+class Program
+{
+    static int Main(string[] args)
+    {
+        if (args.Length < 2)
+        {
+            Console.Error.WriteLine("usage: dotnet run --project example -- <database.xml> <keyword>");
+            return 2;
+        }
+        CVSearchAndDBParams searchParams = new CVSearchAndDBParams();
+        searchParams.DM2ConnectionString = args[0];
+        searchParams.Keywords = args[1];
+
+        int hits;
+        bool searched = new CVSearch(searchParams).doSearch(out hits);
+        Console.WriteLine("Search for [{0}]: {1}, {2} hits", args[1], searched ? "done" : "failed", hits);
+        return searched ? 0 : 1;
+    }
+}
