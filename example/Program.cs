@@ -1,4 +1,5 @@
-// A caller's typical use of SysaVan: search the content index and print the hit count.
+// A caller's typical use of SysaVan: search the content index and print the hit count, then put
+// the hits into a review set, tag them and put them on legal hold.
 using System;
 using SysaVan;
 
@@ -18,6 +19,15 @@ class Program
         int hits;
         bool searched = new CVSearch(searchParams).doSearch(out hits);
         Console.WriteLine("Search for [{0}]: {1}, {2} hits", args[1], searched ? "done" : "failed", hits);
-        return searched ? 0 : 1;
+
+        searchParams.UserGUID = "example-user";
+        searchParams.ResultSetName = "Example review set";
+        searchParams.TagListAdd.Add("example-tag");
+        searchParams.DoLegalHold = true;
+        searchParams.CreateNewLH = true;
+        searchParams.LegalHoldName = "Example hold";
+        bool operated = new CVWebServerSearchAPI(searchParams).doOperations();
+        Console.WriteLine("Review set [{0}], tag and legal hold [{1}]: {2}", searchParams.ResultSetName, searchParams.LegalHoldName, operated);
+        return searched && operated ? 0 : 1;
     }
 }
