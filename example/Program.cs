@@ -1,6 +1,8 @@
 // A caller's typical use of SysaVan: search the content index and print the hit count, then put
-// the hits into a review set, tag them and put them on legal hold.
+// the hits into a review set, tag them and put them on legal hold; given a folder of result pages,
+// restore their items to the file server.
 using System;
+using System.IO;
 using SysaVan;
 
 class Program
@@ -9,7 +11,7 @@ class Program
     {
         if (args.Length < 2)
         {
-            Console.Error.WriteLine("usage: dotnet run --project example -- <database.xml> <keyword>");
+            Console.Error.WriteLine("usage: dotnet run --project example -- <database.xml> <keyword> [result-pages-folder]");
             return 2;
         }
         CVSearchAndDBParams searchParams = new CVSearchAndDBParams();
@@ -28,6 +30,19 @@ class Program
         searchParams.LegalHoldName = "Example hold";
         bool operated = new CVWebServerSearchAPI(searchParams).doOperations();
         Console.WriteLine("Review set [{0}], tag and legal hold [{1}]: {2}", searchParams.ResultSetName, searchParams.LegalHoldName, operated);
-        return searched && operated ? 0 : 1;
+        if (args.Length < 3)
+        {
+            return searched && operated ? 0 : 1;
+        }
+
+        searchParams.ResultXMLFolder = args[2];
+        searchParams.RestoreFolder = Path.Combine(Path.GetTempPath(), "sysavan-restore");
+        searchParams.Host = "fileserver01";
+        ResultsReader reader = new ResultsReader(searchParams);
+        RestoreManager restoreManager = new RestoreManager(searchParams);
+        reader.RegisterForResultPageNotification(restoreManager.ResultPageUpdateHandler);
+        bool walked = reader.WalkResults();
+        Console.WriteLine("Restore of the pages in [{0}] under [{1}]: {2}", args[2], searchParams.RestoreFolder, walked && restoreManager.OverallRestoreJobStatus);
+        return searched && operated && walked && restoreManager.OverallRestoreJobStatus ? 0 : 1;
     }
 }
