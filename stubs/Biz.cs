@@ -69,7 +69,7 @@ namespace com.pelvevel.biz.container
             IEnumerable<ResultItem> items = hits == null
                 ? Database.ItemsOf(request.orgContainer.containerGuid).Select(Database.ReadItem)
                 : IndexSearch.ToResultItems(hits);
-            Database.AddItems(request.container.containerGuid, items.ToList(), request.jobId);
+            Database.AddItems(request.container.containerGuid, items, request.jobId);
             return response;
         }
 
