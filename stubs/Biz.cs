@@ -47,8 +47,8 @@ namespace com.pelvevel.biz.container
                 row["StoragePolicy"] = legalHold.storagePolicy;
                 row["RetentionPeriod"] = legalHold.retentionPeriod;
                 row["IsReferenceCopy"] = legalHold.isReferenceCopy;
-                Database.Save();
             }
+            Database.Save();
             response.container = Database.ToContainer(row);
             return response;
         }

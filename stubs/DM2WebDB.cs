@@ -136,9 +136,7 @@ namespace DM2WebDB
 
         internal static DataRow AddContainer(string name, DM2EntityType type, string userGuid, string description)
         {
-            DataRow row = AddRow(ContainerTable, Guid.NewGuid().ToString(), name, type.ToString(), userGuid, Data.Tables[ContainerTable].Rows.Count + 1, description);
-            Save();
-            return row;
+            return AddRow(ContainerTable, Guid.NewGuid().ToString(), name, type.ToString(), userGuid, Data.Tables[ContainerTable].Rows.Count + 1, description);
         }
 
         internal static Container ToContainer(DataRow row)
