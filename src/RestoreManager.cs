@@ -157,7 +157,7 @@ namespace SysaVan
 
         /// <summary>
         /// Builds the job header that goes with the restore item list. Any exception is logged and
-        /// leaves a partially filled or null request.
+        /// leaves a null request.
         /// </summary>
         public StartPowerRstSearchReq PrepareForRestore()
         {
@@ -195,6 +195,7 @@ namespace SysaVan
                 doubt.AppendFormat(" Restore Preparation failed due to [{0}].", expn.Message);
                 Logger.instance().DebugLvl(methodName, 1, doubt.ToString());
                 doubt = null;
+                startRstRequest = null;
             }
 
 

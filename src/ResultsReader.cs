@@ -23,8 +23,8 @@ namespace SysaVan
         private string resultXMLPath;
 
         /// <summary>
-        /// Counts only pages that parsed successfully, so failed files can stop the last page from
-        /// ever being flagged.
+        /// Counts only pages that parsed successfully; when a file fails, the walk flags the last
+        /// page itself once all files are read.
         /// </summary>
         private int currResultPageCount;
 
@@ -96,7 +96,8 @@ namespace SysaVan
                 {
                     FileInfo[] xmlFileInfos = xmlResultsDir.GetFiles("*.xml");
                     // The total includes files that may later fail to parse. If any file fails,
-                    // currResultPageCount never reaches this total and no page is sent as last.
+                    // currResultPageCount never reaches this total, so a null last page is sent after
+                    // the loop.
                     totalPageCount = xmlFileInfos.Length;
 
                     if (xmlFileInfos.Length != 0)
@@ -117,6 +118,11 @@ namespace SysaVan
                         }
                         
 
+                        if (currResultPageCount != totalPageCount)
+                        {
+                            totalPageCount = currResultPageCount;
+                            OnResultPageFetch(null, true);
+                        }
                     }
 
                     // True when the folder exists, even if it holds no XML files. A missing folder
@@ -212,9 +218,8 @@ namespace SysaVan
         private void OnResultPageFetch(IdmResultSetBase currResultPage, bool isLastPage)
         {
             
-            // Throws when no listener is registered, because the delegate is null. Inside
-            // WalkResults that exception is caught by the walk's handler.
-            ResPageNotfnPublisher(currResultPage, isLastPage);
+            // Nothing to do when no listener is registered.
+            ResPageNotfnPublisher?.Invoke(currResultPage, isLastPage);
         }
 
     }

@@ -689,10 +689,11 @@ namespace SysaVan
         public bool GetNextPage( )
         {
             string functionName = DM2WebLib.Diagnostics.MethodTrace.GetFullyQualifiedMethodName();
-            // The next offset is one past the pages already fetched. After the first page,
-            // currentPageNum is 1, so the offset is 1 * 1000 + 1 = 1001. currentPageNum only goes
-            // up when a fetch succeeds, so a failed fetch asks for the same offset again.
-            currentOffset = (currentPageNum * pageSize) + 1; // to start fetching items from the next page
+            // Offsets count from 0, so the next offset is the number of items in the pages already
+            // fetched. After the first page, currentPageNum is 1, so the offset is 1 * 1000 = 1000.
+            // currentPageNum only goes up when a fetch succeeds, so a failed fetch asks for the same
+            // offset again.
+            currentOffset = (currentPageNum * pageSize); // to start fetching items from the next page
             return SearchNextPage((ulong)currentOffset, pageSize);         
         }
 
@@ -1300,7 +1301,8 @@ namespace SysaVan
             result.Append(eachItem.ClientId);
             result.Append(DELIMITER);
             /* Added for Dynamic tagging */
-            DM2WebLib.IdmResultSetBase[] tags = eachItem.GetNode(typeof(DM2WebLib.Result_XML_Classes.Tags).ToString()).GetNodeList(typeof(DM2WebLib.Result_XML_Classes.Tag).ToString());
+            int tagsStart = result.Length;
+            DM2WebLib.IdmResultSetBase[] tags = eachItem.GetNode(typeof(DM2WebLib.Result_XML_Classes.Tags).ToString())?.GetNodeList(typeof(DM2WebLib.Result_XML_Classes.Tag).ToString());
             if (tags != null)
             {
                 for (int j = 0; j < tags.Length; j++)
@@ -1308,14 +1310,13 @@ namespace SysaVan
                     DM2WebLib.Result_XML_Classes.Tag tag = tags[j] as DM2WebLib.Result_XML_Classes.Tag;
                     if (tag.UserID == m_Params.UserGUID)
                     {
-                        result.Append(tag.TagID);
-                        // The separator goes between tags by list position, not by tags written.
-                        // If the last tag belongs to another user, the text ends with a trailing
-                        // separator.
-                        if (j != (tags.Length - 1))
+                        // The separator goes between the tags written; tags of other users are
+                        // skipped.
+                        if (result.Length != tagsStart)
                         {
                             result.Append(Constants.SEMICOLON_SEPARATOR);
                         }
+                        result.Append(tag.TagID);
 
                         Logger.instance().DebugLvl(functionName, 5, "Tag GUIDs added to ResultSet for the current User[{0}] :[{1}]", tag.UserID, tag.TagID);
 
@@ -1519,7 +1520,7 @@ namespace SysaVan
         {
             string functionName = "SearchManager:SubmitForLegalHold";
 
-            string legalHoldName = m_Params.LegalHoldName.Trim();
+            string legalHoldName = (m_Params.LegalHoldName ?? string.Empty).Trim();
             // create a new legal hold only when requested and the name is not yet in use,
             // otherwise the items are added to the existing legal hold
             if (m_Params.CreateNewLH && !(new DM2WebDB.dmLegalHold()).Exists(legalHoldName))

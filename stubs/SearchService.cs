@@ -23,7 +23,7 @@ namespace CVInfoMgmtService
 
     /// <summary>
     /// Answers a "Search.Search" GenericReq with a GenericResp holding a CVSearchResp. Offsets count
-    /// from 1 (0 is the start): an offset past the hits, or a request without keyword, is an error.
+    /// from 0: an offset past the last hit, or a request without keyword, is an error.
     /// </summary>
     internal class CVSearchService : ICVSearchSvc
     {
@@ -42,7 +42,7 @@ namespace CVInfoMgmtService
                 return Failure("The search request has no keyword");
             }
             long offset = searchReq.searchProcessingInfo == null ? 0 : searchReq.searchProcessingInfo.resultOffset;
-            if (offset > hits.Count)
+            if (offset > 0 && offset >= hits.Count)
             {
                 return Failure("Result offset " + offset + " is past the " + hits.Count + " hits");
             }

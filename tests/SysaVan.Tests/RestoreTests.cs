@@ -93,12 +93,12 @@ namespace SysaVan.Tests
         }
 
         [Fact]
-        public void APageThatDoesNotParseLeavesNoLastPageAndNothingIsRestored()
+        public void APageThatDoesNotParseIsSkippedAndTheOtherPagesAreRestored()
         {
             using (TestDatabase db = Database())
             {
-                Walk(Pages(db, Page(FileItem("a.txt")), "<ResultSet><ResultItems>"), true);
-                Assert.Empty(db.Rows("ScheduledJobs"));
+                Assert.True(Walk(Pages(db, Page(FileItem("a.txt")), "<ResultSet><ResultItems>"), true).OverallRestoreJobStatus);
+                Assert.Equal("/shares/a.txt", (string)db.Rows("ScheduledJobItems").Single().Element("FileName"));
             }
         }
 

@@ -118,14 +118,14 @@ namespace SysaVan.Tests
         [Fact]
         public void WebSearchPagesUntilTheLastPage()
         {
-            using (TestDatabase db = new TestDatabase(TestDatabase.IndexItems(1500, "contract")))
+            using (TestDatabase db = new TestDatabase(TestDatabase.IndexItems(1001, "contract")))
             {
                 CVSearchAndDBParams searchParams = ComplianceRun(db, "contract");
                 CVWebServerSearchAPI api = new CVWebServerSearchAPI(searchParams);
 
                 Assert.True(api.PerformSearch());
-                Assert.Equal(1500, api.getTotalResultsFromSearch());
-                Assert.Equal(1500, Items(db, Container(db, "Review", "RESULT_SET")).Count());
+                Assert.Equal(1001, api.getTotalResultsFromSearch());
+                Assert.Equal(1001, Items(db, Container(db, "Review", "RESULT_SET")).Count());
                 Assert.False(api.CheckForLastPage());
                 Assert.True(api.ContinueSearching());
                 Assert.True(api.CheckForLastPage());
