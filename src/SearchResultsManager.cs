@@ -105,7 +105,7 @@ namespace SysaVan
                 // Must run before the dictionary below is filled in. If none of the four inputs is
                 // set, eSearchMode keeps its default value, keyword, which is 0.
                 DetermineSearchMode();
-                pageSize = 1000;
+                pageSize = Constants.DEFAULT_PAGE_SIZE;
                 searchStatus = false;
                 searchCriteria = new DM2WebLib.Query_XML_Classes.DM2Search();
                 totalNumOfPages = 0;
@@ -1283,7 +1283,7 @@ namespace SysaVan
             result.Append(DELIMITER);
 
             // A fixed en-US culture keeps the date format the same whatever the server culture is.
-            result.Append((eachItem.ModifiedTime).ToString((new CultureInfo("en-US"))));
+            result.Append((eachItem.ModifiedTime).ToString((new CultureInfo(Constants.CULTURE_INFO))));
             result.Append(DELIMITER);
 
             result.Append(eachItem.JobId);
@@ -1378,7 +1378,7 @@ namespace SysaVan
                     // submitted.
                     if ((eachItem.Attribute & System.Convert.ToInt32(DM2WebDB.EDMResultSetAttribute.DIFF_ITEM_INSERTED)) == System.Convert.ToInt32(DM2WebDB.EDMResultSetAttribute.DIFF_ITEM_INSERTED))
                     {
-                        eachItem.AppType = 42;
+                        eachItem.AppType = Constants.FSiDA_AppType;
                     }
 
 
