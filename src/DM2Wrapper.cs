@@ -242,7 +242,7 @@ namespace SysaVan
         public bool DoLegalHold { get; set; }
         public bool DoAddToResultSet { get; set; }
         public int LHDestClientID { get; set; }
-        public string EMRConnectorInfo { get; set; }
+        public string ERMConnectorInfo { get; set; }
         public int ReviewSetOpt { get; set; }
         public bool DoReferenceCopy { get; set; }
 
@@ -292,12 +292,12 @@ namespace SysaVan
         /// </summary>
         private string m_ResultSetName;
 
-        //This defines the component name that is trying to use SysaVan;component
+        //This defines the component name that is trying to use SysaVan component
         //This will be used for debugging.
         private string m_appName;
         
         //This defines the path to log the debug info for the application 
-        //using the SysaVan;component
+        //using the SysaVan component
         //This will be used for debugging.
         private string m_focus;
 
@@ -415,7 +415,7 @@ namespace SysaVan
         public string Focus { get => m_focus; set => m_focus = value; }
         public int JobID { get => m_jobId; set => m_jobId = value; }
         public int LHDestClientID { get => m_searchParams.LHDestClientID; set => m_searchParams.LHDestClientID = value; }
-        public string ERMConnectorInformation { get =>m_searchParams.EMRConnectorInfo; set => m_searchParams.EMRConnectorInfo = value; }
+        public string ERMConnectorInformation { get =>m_searchParams.ERMConnectorInfo; set => m_searchParams.ERMConnectorInfo = value; }
         public int ReviewSetOption { get => m_searchParams.ReviewSetOpt; set => m_searchParams.ReviewSetOpt = value; }
         public CVSearchObjectType SearchObjectType { get => m_searchParams.SearchObjType; set => m_searchParams.SearchObjType = value; }
         public string CompDirectorObject { get => m_compDirectorObject; set => m_compDirectorObject = value; }
@@ -917,19 +917,19 @@ namespace SysaVan
             {
                 string methodName = "CVWebSvc::InitializeUncConnection";
                 bool isConnected = false;
-                // This local shadows the m_logger field and uses the shared Logger instance.
-                EvDebugDM2Wrapper m_logger = Logger.instance();
+                // Uses the shared Logger instance.
+                EvDebugDM2Wrapper logger = Logger.instance();
 
                 try
                 {
-                    m_logger.DebugLvl(methodName, 1, "Start opening connection to Cache location");
+                    logger.DebugLvl(methodName, 1, "Start opening connection to Cache location");
                     isConnected = pelvevel.utils.WebUtilities.InitializeUncConnection();
-                    m_logger.DebugLvl(methodName, 1, "End opening connection to Cache location. Open status: [{0}]",
+                    logger.DebugLvl(methodName, 1, "End opening connection to Cache location. Open status: [{0}]",
                         (isConnected) ? "Connected" : "Connection is not available" );
                 }
                 catch (Exception e)
                 {
-                    m_logger.DebugLvl(methodName, 1,
+                    logger.DebugLvl(methodName, 1,
                     "Exception: ", e.Message, e.StackTrace);
                 }
                 return;

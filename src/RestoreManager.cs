@@ -131,10 +131,10 @@ namespace SysaVan
             }
             catch(Exception expn)
             {
-                StringBuilder doubt = new StringBuilder();
-                doubt.AppendFormat("Restore Job Submission failed due to{0}", expn.Message);
-                Logger.instance().DebugLvl(methodName, 1, doubt.ToString());
-                doubt = null;
+                StringBuilder errorMessage = new StringBuilder();
+                errorMessage.AppendFormat("Restore Job Submission failed due to{0}", expn.Message);
+                Logger.instance().DebugLvl(methodName, 1, errorMessage.ToString());
+                errorMessage = null;
                         
             }
 
@@ -191,10 +191,10 @@ namespace SysaVan
             }
             catch (Exception expn)
             {
-                StringBuilder doubt = new StringBuilder();
-                doubt.AppendFormat(" Restore Preparation failed due to [{0}].", expn.Message);
-                Logger.instance().DebugLvl(methodName, 1, doubt.ToString());
-                doubt = null;
+                StringBuilder errorMessage = new StringBuilder();
+                errorMessage.AppendFormat(" Restore Preparation failed due to [{0}].", expn.Message);
+                Logger.instance().DebugLvl(methodName, 1, errorMessage.ToString());
+                errorMessage = null;
                 startRstRequest = null;
             }
 

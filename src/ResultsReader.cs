@@ -131,10 +131,10 @@ namespace SysaVan
                 }
 
             }
-            catch (Exception doubt)
+            catch (Exception ex)
             {
                 StringBuilder lstr_msg = new StringBuilder();
-                lstr_msg.AppendFormat(" Results walking failed with error [{0}]. ", doubt.Message);
+                lstr_msg.AppendFormat(" Results walking failed with error [{0}]. ", ex.Message);
                 Logger.instance().DebugLvl(methodName, 1, lstr_msg.ToString());
                 lstr_msg = null;
                 // On error the total is forced to equal the pages already counted, and a null
@@ -206,10 +206,10 @@ namespace SysaVan
                         }
                     }
                 }
-                catch (Exception doubt)
+                catch (Exception ex)
                 {
                     StringBuilder lstr_msg = new StringBuilder();
-                    lstr_msg.AppendFormat("Transforming XML File {0} to ResultItem Failed due to [{1}].", xmlFileStream.Name, doubt.Message);
+                    lstr_msg.AppendFormat("Transforming XML File {0} to ResultItem Failed due to [{1}].", xmlFileStream.Name, ex.Message);
                     Logger.instance().DebugLvl(methodName, 2, lstr_msg.ToString());
                     lstr_msg = null;
                 }

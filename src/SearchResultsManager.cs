@@ -513,16 +513,16 @@ namespace SysaVan
                         // totalHits with resultCount above. Worked example: 2500 hits with a page
                         // size of 1000 give 2 whole pages and a remainder of 500, so the count is
                         // rounded up to 3.
-                        ulong myhits = ( piNode.TotalHits % (ulong)pageSize);
-                        ulong byhits = (piNode.TotalHits / (ulong)pageSize);
+                        ulong remainingHits = ( piNode.TotalHits % (ulong)pageSize);
+                        ulong fullPages = (piNode.TotalHits / (ulong)pageSize);
 
-                        if (myhits == 0)
+                        if (remainingHits == 0)
                         {
-                            TotalPages = (int)byhits;
+                            TotalPages = (int)fullPages;
                         }
                         else
                         {
-                            TotalPages = (int)(byhits + 1);
+                            TotalPages = (int)(fullPages + 1);
                         }
                         totalNumOfPages = TotalPages;
                         lastPage = totalNumOfPages;
@@ -1384,12 +1384,12 @@ namespace SysaVan
 
                     // The skip list is fetched again for every item. When it is null, nothing is
                     // skipped.
-                    ArrayList ArcFilesTosSkip = Utils.getListofArcFilesTobeSkipped();
+                    ArrayList arcFilesToSkip = Utils.getListofArcFilesTobeSkipped();
                     // This total starts at 0 for each item and is not read after the loop.
                     double toBeViewedTotalSizeInKB = 0;
-                    if (ArcFilesTosSkip != null)
+                    if (arcFilesToSkip != null)
                     {
-                        if (!ArcFilesTosSkip.Contains(eachItem.AFileId.ToString()))
+                        if (!arcFilesToSkip.Contains(eachItem.AFileId.ToString()))
                         {
                             DM2WebDB.dmResultSet.ERestoreStatus status = itemsHolder.RestoreStatus;
                             addRestoreSearchItems(eachItem, status, isPSTRestore, isRestoreToZIP, isLegalHold,
@@ -1514,9 +1514,9 @@ namespace SysaVan
         /// job id to backup the items for the newly created Legalhold. 
         /// </summary>
         /// <param name="isTaggingSelected"></param>
-        /// <param name="isERMSeletected"></param>
+        /// <param name="isERMSelected"></param>
         /// <returns>true if the items were added to the legal hold</returns>
-        internal bool SubmitForLegalHoldOldWay(bool isTaggingSelected, bool isERMSeletected)
+        internal bool SubmitForLegalHoldOldWay(bool isTaggingSelected, bool isERMSelected)
         {
             string functionName = "SearchManager:SubmitForLegalHold";
 
@@ -1552,15 +1552,15 @@ namespace SysaVan
 
                     string compPolicyID = string.Empty;
                     int backupSetID = -1;
-                    int legalholdRentention = m_Params.LegalHoldSP;
+                    int retentionPolicyID = m_Params.LegalHoldSP;
                     // A storage policy id of 0 is rejected before any legal hold is created.
-                    if (legalholdRentention == 0)
+                    if (retentionPolicyID == 0)
                     {
-                        debug.DebugLvl(functionName, 1, "Please select Retention Policy for the Hold. The retention policy ID:[{0}]",legalholdRentention);
+                        debug.DebugLvl(functionName, 1, "Please select Retention Policy for the Hold. The retention policy ID:[{0}]",retentionPolicyID);
                         return false;
                     }
                     bool retValue = new DM2WebDB.dmLegalHold().Insert(legalHoldName, "Compliance Policy Created",
-                        clientLocalTime, legalholdRentention, m_Params.LHDestClientID, m_Params.UserGUID, "",
+                        clientLocalTime, retentionPolicyID, m_Params.LHDestClientID, m_Params.UserGUID, "",
                         DM2WebDB.dmLegalHold.DM2CompliancePolicy_Flags.DM2_CSlegalHold, ref compPolicyID, ref backupSetID);
 
                     // A new hold counts as created only when the insert succeeded and returned a
@@ -1614,7 +1614,7 @@ namespace SysaVan
             }
             return true;
         }
-        internal bool SubmitForLegalHold(bool isTaggingSelected, bool isERMSeletected)
+        internal bool SubmitForLegalHold(bool isTaggingSelected, bool isERMSelected)
         {
             // Both flags are ignored; this always takes the non-reference-copy path.
             return SubmitToLH(false);
@@ -1800,13 +1800,13 @@ namespace SysaVan
 
             return compPolicyID;
         }
-        public int GetBackupSetId(string legaholdName)
+        public int GetBackupSetId(string legalHoldName)
         {
             string functionName = "SearchManager:GetBackupSetId";
             int backupSetID = -1;
             if (legalHoldDT == null)
             {
-                legalHoldDT = new DM2WebDB.dmLegalHold().Select(legaholdName, null);
+                legalHoldDT = new DM2WebDB.dmLegalHold().Select(legalHoldName, null);
             }
             // search for our comp policy
             if (legalHoldDT != null && legalHoldDT.Rows.Count > 0)
@@ -1816,7 +1816,7 @@ namespace SysaVan
                     System.Data.DataRow r = legalHoldDT.Rows[i];
 
                     string lhName = r[((DM2WebDB.dmLegalHold.Columns)1).ToString()].ToString();
-                    if (legaholdName == lhName)
+                    if (legalHoldName == lhName)
                     {
                         // If the column does not parse, TryParse sets backupSetID to 0, which
                         // callers treat as not found.
@@ -1825,7 +1825,7 @@ namespace SysaVan
                     }
                 }
             }
-            debug.DebugLvl(functionName, 4, "For LegalHoldName :[{0}], BackupSetID: [{1}]", legaholdName, backupSetID);
+            debug.DebugLvl(functionName, 4, "For LegalHoldName :[{0}], BackupSetID: [{1}]", legalHoldName, backupSetID);
             return backupSetID;
         }
         private bool AddItemsToExistingLegalHold(string compPolicyID, int backupSetID, DateTime clientTime, string legalHoldName, int attr)
