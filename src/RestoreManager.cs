@@ -92,8 +92,7 @@ namespace SysaVan
         private void RestoreBatchFilledHandler()
         {
             string methodName = MethodTrace.GetFullyQualifiedMethodName();
-            StartPowerRstSearchReq startRestore;
-            startRestore = PrepareForRestore();
+            StartPowerRstSearchReq startRestore = PrepareForRestore();
             CurrentRestoreJobStatus = PerformRestore(startRestore);
 
             // Once false this stays false; later successful jobs cannot reset it.

@@ -508,7 +508,6 @@ namespace SysaVan
                         Logger.instance().DebugLvl(functionName, 1, tResultsMsg.ToString());
                         tResultsMsg = null;
                         // We know that our page size is at least set to 1000
-                        int TotalPages = 0;
                         // The page count comes from piNode.TotalHits, set from the response's
                         // totalHits with resultCount above. Worked example: 2500 hits with a page
                         // size of 1000 give 2 whole pages and a remainder of 500, so the count is
@@ -518,13 +517,12 @@ namespace SysaVan
 
                         if (remainingHits == 0)
                         {
-                            TotalPages = (int)fullPages;
+                            totalNumOfPages = (int)fullPages;
                         }
                         else
                         {
-                            TotalPages = (int)(fullPages + 1);
+                            totalNumOfPages = (int)(fullPages + 1);
                         }
-                        totalNumOfPages = TotalPages;
                         lastPage = totalNumOfPages;
                         // currentPageNum counts the first page as fetched only when there is at
                         // least one page. With 0 pages it stays 0.
@@ -999,8 +997,7 @@ namespace SysaVan
         {
             if (appType != null)
             {
-                DM2WebLib.Query_XML_Classes.EMailsAdvanced emailOptions = basicOpt.EmailOptions;
-                appType.AddQueryStructure(emailOptions);
+                appType.AddQueryStructure(basicOpt.EmailOptions);
             }
         }
 
@@ -1013,8 +1010,7 @@ namespace SysaVan
         {
             if (appType != null)
             {
-                DM2WebLib.Query_XML_Classes.FilesAdvanced fileOptions = basicOpt.FileOptions;
-                appType.AddQueryStructure(fileOptions);
+                appType.AddQueryStructure(basicOpt.FileOptions);
             }
         }
 
@@ -1070,10 +1066,9 @@ namespace SysaVan
             restoreBinItems.container.containerGuid = m_resultSetID;
             restoreBinItems.container.containerType = DM2ContentIndexingDataContract.DM2EntityType.RESULT_SET;
             restoreBinItems.eContext = ERetrieveAllContext.RETRIEVE_ALL_CONTEXT_REVIEWSET;
-            EventOperation eventOp = null;
             // The event describes the same container and the same search request that is sent
             // below.
-            eventOp = populateEventOperation(restoreBinItems, searchReq.searchReq90);
+            EventOperation eventOp = populateEventOperation(restoreBinItems, searchReq.searchReq90);
 
             CVGuiDataContract.StartPowerRestoreResp responseList = reqAdToRestoreBin.restoreAll(restoreBinItems, true, true, m_Params.JobID, eventOp);
             if (responseList.errList != null && responseList.errList.Count > 0)
@@ -1362,11 +1357,9 @@ namespace SysaVan
             DM2WebDB.InsertPowerRstSearchPathReq rstItemList = new  DM2WebDB.InsertPowerRstSearchPathReq();
             DM2WebDB.InsertPowerRstSearchPathReq restoredList =new   DM2WebDB.InsertPowerRstSearchPathReq();
 
-            System.Collections.ArrayList restoreBinItems = null;
-
             // Only items not yet restored in the container are loaded. A null result, meaning no
             // rows, aborts the restore.
-            restoreBinItems = GetRestoreBinItemsByContainerID(m_resultSetID);//Get all items
+            System.Collections.ArrayList restoreBinItems = GetRestoreBinItemsByContainerID(m_resultSetID);//Get all items
            
             if (restoreBinItems != null)
             {
@@ -1838,7 +1831,6 @@ namespace SysaVan
 
                 System.Collections.ArrayList restoreBinItems = GetRestoreBinItemsByContainerID(m_resultSetID);
                 DM2WebDB.LegalHoldItemsToBackup itemsToBackup = new DM2WebDB.LegalHoldItemsToBackup();
-                string compliancePolicyID = compPolicyID;
 
                 if (!string.IsNullOrEmpty(legalHoldName) && restoreBinItems != null && restoreBinItems.Count > 0)
                 {
@@ -1906,7 +1898,7 @@ namespace SysaVan
                             eachItem.DynTeaser = eachItem.DynTeaser.Substring(0, teaserLength - 1);
                         }
 
-                        backupItem = new DM2WebDB.LegalHoldBackupItem(lhJobID, 2, eachItem.CommCellNo, compliancePolicyID, m_resultSetID,
+                        backupItem = new DM2WebDB.LegalHoldBackupItem(lhJobID, 2, eachItem.CommCellNo, compPolicyID, m_resultSetID,
                             eachItem.ResultItemID, eachItem.BuildXML(), string.Empty, legalHoldName, Utils.GetClientName(eachItem.ClientId),
                             DM2WebLib.Utilities.GetAppTypeDescription(eachItem.AppType), itemName, string.Empty, containerInfo,
                             eachItem.Comments, ownerName, recipients, folderPath);
