@@ -8,7 +8,7 @@ using Xunit;
 namespace SysaVan.Tests
 {
     /// <summary>
-    /// J6: CVBulkOperationJob runs a compliance director.
+    /// CVBulkOperationJob runs a compliance director.
     /// </summary>
     public class BulkJobTests
     {

@@ -6,7 +6,7 @@ using Xunit;
 namespace SysaVan.Tests
 {
     /// <summary>
-    /// J7: result pages read by ResultsReader and restored by RestoreManager.
+    /// Result pages read by ResultsReader and restored by RestoreManager.
     /// </summary>
     public class RestoreTests
     {

@@ -5,7 +5,7 @@ using Xunit;
 namespace SysaVan.Tests
 {
     /// <summary>
-    /// J1: CVSearch.doSearch, for each way of giving the query.
+    /// CVSearch.doSearch, for each way of giving the query.
     /// </summary>
     public class SearchTests
     {

@@ -8,7 +8,7 @@ using Xunit;
 namespace SysaVan.Tests
 {
     /// <summary>
-    /// J2 to J5: CVWebServerSearchAPI's paging, compliance run, reference copy and eligible jobs.
+    /// CVWebServerSearchAPI's paging, compliance run, reference copy and eligible jobs.
     /// </summary>
     public class WebSearchTests
     {
