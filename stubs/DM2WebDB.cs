@@ -160,8 +160,13 @@ namespace DM2WebDB
 
         internal static ResultItem ReadItem(DataRow itemRow)
         {
+            return ReadItem(itemRow["ResultItem"].ToString());
+        }
+
+        internal static ResultItem ReadItem(string itemXml)
+        {
             ResultItem item = new ResultItem();
-            item.ParseXML(itemRow["ResultItem"].ToString());
+            item.ParseXML(itemXml);
             return item;
         }
 
@@ -416,11 +421,9 @@ namespace DM2WebDB
     {
         public bool BulkInsertLegalHoldItemsToBackup(LegalHoldItemsToBackup items, string stagingPath)
         {
-            foreach (LegalHoldBackupItem item in items.Items)
+            foreach (IGrouping<Tuple<string, int>, LegalHoldBackupItem> hold in items.Items.GroupBy(i => Tuple.Create(i.CompliancePolicyId, i.JobId)))
             {
-                ResultItem resultItem = new ResultItem();
-                resultItem.ParseXML(item.ResultItemXml);
-                Database.AddItems(item.CompliancePolicyId, new[] { resultItem }, item.JobId);
+                Database.AddItems(hold.Key.Item1, hold.Select(i => Database.ReadItem(i.ResultItemXml)), hold.Key.Item2);
             }
             return true;
         }
